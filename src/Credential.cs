@@ -34,10 +34,10 @@ namespace Library
                 if (validate)
                 {
                     // create manager
-                    ManagerObj obj1 = proxy_setup.GetManager();
-                    obj1.Parent = the_parent;
-                    obj1.Url = the_url;
-                    obj1.Timeout = the_timeout;
+                    ManagerObj manager = proxy_setup.GetManager();
+                    manager.Parent = the_parent;
+                    manager.Url = the_url;
+                    manager.Timeout = the_timeout;
 
                     // create 'Database' service
                     XmlDocument doc = new XmlDocument();
@@ -63,7 +63,7 @@ namespace Library
                     // call web service
                     try
                     {
-                        doc.LoadXml(obj1.Service(document, hash));
+                        doc.LoadXml(manager.Service(document, hash));
 
                         if (doc["Data"]["Error"] != null)
                             throw new Exception(doc["Data"]["Error"].GetAttribute("Data"));
@@ -130,8 +130,8 @@ namespace Library
                     result = CredFormLoad.Invoke(a_dir, a_name, the_parent, CredFormMode.CredentialAdd, record, trial, init_parent, proxy_setup, the_states, f_action);
                 else
                 {
-                    FormCredDefault dlg2 = new FormCredDefault(proxy_setup);
-                    result = dlg2.ShowDialog(the_parent);
+                    FormCredDefault dlg = new FormCredDefault(proxy_setup);
+                    result = dlg.ShowDialog(the_parent);
                 }
                 if (result == DialogResult.OK)
                 {
@@ -139,10 +139,10 @@ namespace Library
                     record.New();
 
                     // create manager
-                    ManagerObj obj1 = proxy_setup.GetManager();
-                    obj1.Parent = the_parent;
-                    obj1.Url = the_url;
-                    obj1.Timeout = the_timeout;
+                    ManagerObj manager = proxy_setup.GetManager();
+                    manager.Parent = the_parent;
+                    manager.Url = the_url;
+                    manager.Timeout = the_timeout;
 
                     // create 'Database' service
                     XmlDocument doc = new XmlDocument();
@@ -176,7 +176,7 @@ namespace Library
                     // call web service
                     try
                     {
-                        doc.LoadXml(obj1.Service(document, hash));
+                        doc.LoadXml(manager.Service(document, hash));
 
                         if (doc["Data"]["Error"] != null)
                             throw new Exception(doc["Data"]["Error"].GetAttribute("Data"));
