@@ -78,8 +78,7 @@ namespace Library
                             {
                                 if (element.HasAttribute("Data"))
                                 {
-                                    bool retval = MyConvert.ToBoolean(element.GetAttribute("Data"));
-                                    if (retval == true)
+                                    if (MyConvert.ToBoolean(element.GetAttribute("Data")))
                                         throw new Exception("Disabled");
                                 }
                             }
@@ -90,9 +89,7 @@ namespace Library
                                 {
                                     if (element.HasAttribute("Data"))
                                     {
-                                        DateTime now = DateTime.Now;
-                                        DateTime done = MyConvert.ToDateTime(element.GetAttribute("Data"));
-                                        if (done < now)
+                                        if (MyConvert.ToDateTime(element.GetAttribute("Data")) < DateTime.Now)
                                             throw new Exception("Disabled");
                                     }
                                 }
