@@ -153,7 +153,7 @@ namespace Tests
             CredRecord record = new CredRecord();
             Exception e = Assert.Throws<Exception>(() => Register(stand_in.Url, "TestActivate", true, Path.GetFileName(typeof(TestCredForm).Assembly.Location), record));
             Assert.Equal("The software could not be activated {RecordInsert refused for gate \"TestActivate\" by the activation stand-in}", e.Message);
-            Assert.True(Guid.TryParse(record.guid, out Guid parsed));
+            Assert.True(Guid.TryParse(record.guid, out _));
             Assert.False(Credential.RegistryGet("TestActivate", "1.0", new CredRecord()));
         }
 
